@@ -1,0 +1,131 @@
+using System;
+using System.Web;
+using Microsoft.SharePoint.WebControls;
+using Microsoft.SharePoint.WebPartPages;
+using System.Xml.XPath;
+using System.Xml.Xsl;
+using System.Globalization;
+using SyviTra.Common;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint;
+
+namespace SyviTra.Pages
+{
+    public class CcRefreshLicenses : System.Web.UI.Page
+    {
+        protected EncodedLiteral EncodedLiteral1;
+        protected EncodedLiteral EncodedLiteral2;
+        protected System.Web.UI.WebControls.Label lblPageDescription;
+        protected System.Web.UI.WebControls.Label lblDescription;
+        protected System.Web.UI.WebControls.Label lblStatus;
+        protected ButtonSection buttonSection;
+        protected System.Web.UI.WebControls.Button btnRefresh;
+        protected System.Web.UI.WebControls.Button btnClose;
+
+        [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode = true)]
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            SPSecurity.CodeToRunElevated eT = null;
+            try
+            {
+                if (eT == null)
+                {
+                    eT = new SPSecurity.CodeToRunElevated(delegate
+                                              {
+                                                  SPWebService OnlyService = SPWebService.ContentService as SPWebService;
+                                                  bool Flag = false;
+                                                  if (OnlyService != null)
+                                                  {
+                                                      foreach (SPJobDefinition Job in OnlyService.JobDefinitions)
+                                                      {
+                                                          if (Job.Name == Constants.OneTimeJobdefinitionName || Job.Title == Constants.OneTimeJobdefinitionName)
+                                                          {
+                                                              BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
+                                                              BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "TimerJob Already exists : " + Job.Name, typeof(LicenseCollection));
+                                                              BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
+                                                              btnRefresh.Enabled = false;
+                                                              lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Present", System.Globalization.CultureInfo.CurrentCulture);
+                                                          }
+                                                          if (Job.Title == Constants.TimerServiceName || Job.Name == Constants.TimerServiceName)
+                                                          {
+                                                              if (!Flag && Job.Schedule.ToString().Contains("daily between 00:00:00 and 00:05:59"))
+                                                              {
+                                                                  Flag = true;
+                                                              }
+                                                          }
+                                                      }
+                                                  }
+                                                  if (!Flag)
+                                                  {
+                                                      LicenseCollection.InitializeJob();
+                                                  }
+                                                  return;
+                                              });
+                }
+                SPSecurity.RunWithElevatedPrivileges(eT);
+            }
+            catch (Exception exc)
+            {
+                BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
+                BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "Exception Occured in Refresh Page : "+exc.ToString(), typeof(LicenseCollection));
+                BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
+            }
+        }
+
+        protected void btnClose_Click(object sender, EventArgs e)
+        {
+           
+            Response.Redirect("/_admin/CCAdminPages/ccProductLicenseManager.aspx");
+        }
+
+        [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode = true)]
+        protected void btnRefresh_Click(object sender, EventArgs e)
+        {
+            SPSecurity.CodeToRunElevated eT = null;
+            BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
+            try
+            {
+                if (eT == null)
+                {
+                    eT = new SPSecurity.CodeToRunElevated(delegate
+                    {
+                       
+                            SPWebService OnlyService = SPWebService.ContentService as SPWebService;
+                            foreach (SPJobDefinition Job in OnlyService.JobDefinitions)
+                            {
+                                if (Job.Name == Constants.OneTimeJobdefinitionName || Job.Title == Constants.OneTimeJobdefinitionName)
+                                {
+                                    BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
+                                    BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "TimerJob Already exists : " + Job.Name, typeof(LicenseCollection));
+                                    BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
+                                    btnRefresh.Enabled = false;
+                                    lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Present", System.Globalization.CultureInfo.CurrentCulture);
+                                    return;
+                                }
+                            }
+                            SyviTra.DataAccess.UpdateLicenseFilesJob job = new SyviTra.DataAccess.UpdateLicenseFilesJob(Constants.OneTimeJobdefinitionName, OnlyService, null, SPJobLockType.None);
+                            BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "OneTime License Job SPWebService : " + OnlyService.TypeName, typeof(LicenseCollection));
+                            //One Time Service
+                            SPOneTimeSchedule Shedule = new SPOneTimeSchedule(DateTime.Now);
+                            job.Schedule = Shedule;
+                            job.Update();
+                            BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "OneTimeSchedule TimerJob Updated", typeof(LicenseCollection));
+                            btnRefresh.Enabled = false;
+                            lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Created", System.Globalization.CultureInfo.CurrentCulture);
+
+
+                    });
+                }
+                SPSecurity.RunWithElevatedPrivileges(eT);
+            }
+            catch (Exception exc)
+            {
+                BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable,exc.ToString(), typeof(LicenseCollection));
+            }
+            finally
+          {
+                BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
+          }
+        }
+    }
+}

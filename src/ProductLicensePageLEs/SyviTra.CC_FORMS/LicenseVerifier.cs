@@ -1,0 +1,7 @@
+namespace SyviTra
+{
+    internal abstract class LicenseVerifier
+    {
+        internal abstract void VerifyAndModify();
+    }
+}
