@@ -126,7 +126,7 @@ namespace SyviTra.Pages
                 {
                     this.elVersion.Text = this._license.ProductVersion.ToString();
                 }
-                this.hlLicenseKey.NavigateUrl = "ccUploadLicenseKey.aspx?" + Constants.QSKeyKeyType + "=" + (int)LicenseType.AdditionalSeat + "&" +
+                this.hlLicenseKey.NavigateUrl = "ccUploadLicenseKey.aspx?" + Constants.QSKeyKeyType + "=" + (int)LicenseKeyType.Activation + "&" +
                     Constants.QSKeyLicenseId + "=" + this.SelectedLicenseId.ToString();
             }
             else

@@ -50,6 +50,7 @@ namespace SyviTra
         /// Initialize an instance of LicenseView using default values.
         /// </summary>
         public LicenseView()
+            : this(LicenseViewType.All)
         {
             _view = LicenseViewType.All;
         }

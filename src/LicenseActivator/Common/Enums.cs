@@ -28,7 +28,11 @@ namespace SyviTra.Common
         /// <summary>
         /// Specifies that the farm configuration has changed since the activation of the license.
         /// </summary>
-        FarmConfigurationChanged = 5
+        FarmConfigurationChanged = 5,
+        /// <summary>
+        /// Specifies that the license could not be found.
+        /// </summary>
+        NotFound = 6
     }
     
     /// <summary>

@@ -285,7 +285,7 @@ namespace SyviTra.DataAccess
                                     // add delimiter if previous value exists
                                     if (listItem[searchField] != null && !String.IsNullOrEmpty(listItem[searchField].ToString()))
                                     {
-                                        val = listItem[searchField].ToString() +
+                                        val = Cryptography.Decrypt(listItem[searchField].ToString()) +
                                                 (listItemElements[searchField] == null ? "" : Constants.UsedKeysDelimiter + listItemElements[searchField].ToString());
                                     }
                                     else
