@@ -1,13 +1,15 @@
 #!/usr/bin/env bash
-# Builds everything and runs all the tests under Mono.
+# Builds everything, starts the host (start.sh) on a fresh farm, runs the example once and all the tests
+# under Mono, then stops the host.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build examples/Example.csproj -nologo -v q
-dotnet build tests/SyviTra.Tests.csproj -nologo -v q
+export HOST_FARM_DIR="$(mktemp -d)" SHAREPOINT_FARM_DIR
+SHAREPOINT_FARM_DIR="$HOST_FARM_DIR"
+trap './start.sh stop' EXIT
+./start.sh
 example=examples/bin/Debug/net48/SyviTra.Example.exe
-export SHAREPOINT_FARM_DIR="$(mktemp -d)"
-mono "$example" init && mono "$example" trial OrgChart 2.0 30 && mono "$example" timer
-unset SHAREPOINT_FARM_DIR
+mono "$example" trial OrgChart 2.0 30 && mono "$example" timer
+dotnet build tests/SyviTra.Tests.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
 mono "$runner" tests/bin/Debug/net48/SyviTra.Tests.dll -noappdomain -parallel none | tee tests/bin/results.txt

@@ -268,7 +268,7 @@ namespace SyviTra.Pages
             try
             {
                 // Pass URL of the licensing server active web service to check for server availability and net status.
-                Uri testUri = new Uri("http://license.example/1OrgChartWebService/LicensingWebService.asmx");
+                Uri testUri = new Uri(General.GetWebServiceProperties());
 
                 // Create a web request to the url
                 System.Net.WebRequest webRequest = System.Net.WebRequest.Create(testUri);
