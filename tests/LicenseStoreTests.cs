@@ -143,6 +143,12 @@ namespace SyviTra.Tests
             Assert.Equal(LicenseStatus.NotActivated, read.Status);
             Assert.Equal("30 Days", read.TrialPeriod.ToString());
             Assert.InRange(read.Expiration.Value, DateTime.Now.AddDays(30).AddMinutes(-1), DateTime.Now.AddDays(30));
+
+            read.UsedKeys = "first";
+            read.Update(false);
+            read.UsedKeys = "second";
+            read.Update(false);
+            Assert.Equal(LicenseOperation.Fail, LicenseCollection.GetLicense(license.Id, Token).CanUpdateWith(new License { ProductName = "OrgChart", Plk = "first" }).Result);
         }
     }
 }
