@@ -3,8 +3,8 @@
 # under Mono, then stops the host.
 set -euo pipefail
 cd "$(dirname "$0")"
-export HOST_FARM_DIR="$(mktemp -d)" SHAREPOINT_FARM_DIR
-SHAREPOINT_FARM_DIR="$HOST_FARM_DIR"
+export HOST_FARM_DIR="$(mktemp -d)"
+export SHAREPOINT_FARM_DIR="$HOST_FARM_DIR"
 trap './start.sh stop' EXIT
 ./start.sh
 example=examples/bin/Debug/net48/SyviTra.Example.exe

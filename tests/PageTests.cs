@@ -138,7 +138,6 @@ namespace SyviTra.Tests
         [Fact]
         public void RefreshQueuesTheFilesJobOnce()
         {
-            LicenseCollection.Initialize(Token);
             foreach (SPJobDefinition job in SPWebService.ContentService.JobDefinitions.Where(job => job.Name == Constants.OneTimeJobdefinitionName))
             {
                 job.Delete();
