@@ -275,7 +275,12 @@ namespace SyviTra
 						updatedValues.Add(Common.Constants.ListColumnUsedKeys, licenseFromFile.UsedKeys);
 						updatedValues.Add(Common.Constants.ListColumnUan, licenseFromFile.Uan);
 						updatedValues.Add(Common.Constants.ListColumnPLKUploadedDate, uploadedDate);
-						licenseData.UpdateLicense(this._id, updatedValues);
+						if (!licenseData.UpdateLicense(this._id, updatedValues))
+						{
+							result.Result = Common.LicenseOperation.Fail;
+							result.Message = (string)HttpContext.GetGlobalResourceObject("SyviTra", "msg_CouldNotActivateNow", System.Globalization.CultureInfo.CurrentCulture);
+							return result;
+						}
 
 						this._algorithm = licenseFromFile.GenerationAlgorithm;
 						this._companyName = licenseFromFile.CompanyName;
