@@ -39,7 +39,7 @@ namespace SyviTra
         
         #region Static Internal Method
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode = true)]
-        internal static List<string> GetDeraultUanParameters(License license)
+        internal static List<string> GetDefaultUanParameters(License license)
         {
             BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
             BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(TraceSeverity.Verbose, "Default Uan Parameters", typeof(LicenseCollection));
@@ -50,7 +50,7 @@ namespace SyviTra
             plkElements.Add(majVer + "+" + WFECount);
             plkElements.Add(majVer + "+" + license.KeyVersion.Major);
             plkElements.Add(majVer + "+" + license.ProductName);
-            plkElements.Add(LicenseData.GetFamId());
+            plkElements.Add(LicenseData.GetFarmId());
 
             BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(TraceSeverity.Verbose, "plkElements[0] =  " + plkElements[0], typeof(DefaultUanGenerator));
             BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(TraceSeverity.Verbose, "plkElements[1] =  " + plkElements[1], typeof(DefaultUanGenerator));

@@ -446,7 +446,7 @@ namespace SyviTra
             while (StrBinaryNumber.Length >= 4)
             {
                 string digitGroup = StrBinaryNumber.Substring(0, 4);
-                strHexNumber += GetEquivivalentHexaDecimalCharacter(digitGroup);
+                strHexNumber += GetEquivalentHexaDecimalCharacter(digitGroup);
                 StrBinaryNumber = StrBinaryNumber.Substring(4);
             }
 
@@ -454,7 +454,7 @@ namespace SyviTra
         }
 
         // returns the equivalent hexadecimal number for the binary numbers.
-        private static string GetEquivivalentHexaDecimalCharacter(string StrBinaryDigitGroup)
+        private static string GetEquivalentHexaDecimalCharacter(string StrBinaryDigitGroup)
         {
             string source = StrBinaryDigitGroup;
             switch (source)

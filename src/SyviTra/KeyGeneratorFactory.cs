@@ -16,7 +16,7 @@ namespace SyviTra
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
         internal static KeyGenerator CreateUanGenerator(License license)
         {
-            return new DefaultUanGenerator(DefaultUanGenerator.GetDeraultUanParameters(license));
+            return new DefaultUanGenerator(DefaultUanGenerator.GetDefaultUanParameters(license));
         }
         #endregion
     }

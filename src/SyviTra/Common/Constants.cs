@@ -186,7 +186,7 @@ namespace SyviTra.Common
         /// <summary>
         /// License file delimiter replacer
         /// </summary>
-        internal static string LicenseFileContentDelemiterEscape { get { return "[!@#ccEscape#@!]"; } }
+        internal static string LicenseFileContentDelimiterEscape { get { return "[!@#ccEscape#@!]"; } }
         /// <summary>
         /// Farm Server Role names
         /// </summary>

@@ -26,7 +26,7 @@ namespace SyviTra.DataAccess
         private static LicenseData _instance;
         private static object _syncRoot = new Object();
         private string _siteUrl;
-        private string CAML_ALL_LINCESE_ITEMS =
+        private string CAML_ALL_LICENSE_ITEMS =
             "<OrderBy><FieldRef Name=\"{0}\" /></OrderBy>";
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace SyviTra.DataAccess
             {
                 using (SPWeb web = site.OpenWeb())
                 {
-                    string camlQuery = string.Format(CultureInfo.InvariantCulture, this.CAML_ALL_LINCESE_ITEMS, Constants.ListColumnProductName);
+                    string camlQuery = string.Format(CultureInfo.InvariantCulture, this.CAML_ALL_LICENSE_ITEMS, Constants.ListColumnProductName);
                     return GetCamlQueryResult(web, Constants.LicenseListName, camlQuery,true);
                 }
             }
@@ -204,7 +204,7 @@ namespace SyviTra.DataAccess
         /// <summary>
         /// For Synchronizing LicenseFiles between other wfes
         /// </summary>
-        private static void SyncrhonizeLicenseFiles()
+        private static void SynchronizeLicenseFiles()
         {
             try
             {
@@ -248,10 +248,10 @@ namespace SyviTra.DataAccess
         /// </summary>
         /// <param name="listItemId">The list Item ID</param>
         /// <param name="listItemElements">Dictionary of field vs. column value</param>
-        /// <param name="syncrhonizeLicenseFiles">should call SyncrhonizeFiles or not ( may be a license file exported in bulk, )</param>
+        /// <param name="synchronizeLicenseFiles">should call SynchronizeLicenseFiles or not ( may be a license file exported in bulk, )</param>
         /// <returns>whether UpdateLicense is successfull</returns>
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-        internal bool UpdateLicense(int listItemId, Dictionary<String, Object> listItemElements, Boolean syncrhonizeLicenseFiles)
+        internal bool UpdateLicense(int listItemId, Dictionary<String, Object> listItemElements, Boolean synchronizeLicenseFiles)
         {
             int itemId = listItemId;
             SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -301,9 +301,9 @@ namespace SyviTra.DataAccess
                             }
                         }
                         listItem.Update();
-                        if (syncrhonizeLicenseFiles)
+                        if (synchronizeLicenseFiles)
                         {
-                            SyncrhonizeLicenseFiles();
+                            SynchronizeLicenseFiles();
                         }
                     }
                 }
@@ -363,7 +363,7 @@ namespace SyviTra.DataAccess
         /// </summary>
         /// <returns>ideally returns 36 characters of the string of type GUID</returns>
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-        internal static String GetFamId()
+        internal static String GetFarmId()
         {
             string farmId = string.Empty;
             string siteUrl = General.ReadRegistry(Constants.CentralAdministrationURL);

@@ -23,7 +23,7 @@ namespace SyviTra
 		private string _algorithm;
 		private string _remarks;
 		private string _companyName;
-		private DateTime? _lastVerifedTimestamp;
+		private DateTime? _lastVerifiedTimestamp;
 		private string _usedKeys;
 		private bool _isProductUninstalled;
 		private DateTime? _keyUploadedDate;
@@ -160,8 +160,8 @@ namespace SyviTra
 		/// </summary>
 		public DateTime? LastVerifiedTimestamp
 		{
-			get { return this._lastVerifedTimestamp; }
-			set { this._lastVerifedTimestamp = value; }
+			get { return this._lastVerifiedTimestamp; }
+			set { this._lastVerifiedTimestamp = value; }
 		}
 		/// <summary>
 		/// Gets or sets the date when the current PLK has been imported.
@@ -187,9 +187,9 @@ namespace SyviTra
 		/// <summary>
 		/// Defines a comparison method for the license edition.
 		/// </summary>
-		public static Comparison<License> EditionComparison = delegate(License licese1, License license2)
+		public static Comparison<License> EditionComparison = delegate(License license1, License license2)
 		{
-			return licese1.Edition.CompareTo(license2.Edition);
+			return license1.Edition.CompareTo(license2.Edition);
 		};
 
 		/// <summary>
@@ -537,7 +537,7 @@ namespace SyviTra
 				{ Common.Constants.ListColumnAlgorithm, this._algorithm },
 				{ Common.Constants.ListColumnRemarks, this._remarks },
 				{ Common.Constants.ListColumnCompanyName, this._companyName },
-				{ Common.Constants.ListColumnLastVerifiedTimestamp, this._lastVerifedTimestamp.HasValue ? this._lastVerifedTimestamp.Value : DateTime.Now },
+				{ Common.Constants.ListColumnLastVerifiedTimestamp, this._lastVerifiedTimestamp.HasValue ? this._lastVerifiedTimestamp.Value : DateTime.Now },
 				{ Common.Constants.ListColumnOrderId, this._orderId },
 				{ Common.Constants.ListColumnUsedKeys, this._usedKeys },
 				{ Common.Constants.ListColumnIsProductUninstalled, this._isProductUninstalled },
@@ -565,30 +565,30 @@ namespace SyviTra
 		/// Updates the verification status and last verified timestamp of this license with the encapsulated License (recommended).
 		/// The encapsulated license contains this license's data.
 		/// </summary>
-		/// <param name="syncrhonizeLicenseFiles">True if the license files should be also resync'ed with the database. False will time and effort.</param>
+		/// <param name="synchronizeLicenseFiles">True if the license files should be also resync'ed with the database. False will time and effort.</param>
 		/// <exception cref="InvalidDataException">Thrown if there is mismatch between the fields.</exception>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		public void UpdateVerifiedStatus(bool syncrhonizeLicenseFiles)
+		public void UpdateVerifiedStatus(bool synchronizeLicenseFiles)
 		{
 			LicenseVerifier verifier = LicenseVerifierFactory.CreateLicenseVerifier(this);
 			verifier.VerifyAndModify();
 			// Do this after updating the PLK.
-			UpdateLastVerifiedTimestamp(syncrhonizeLicenseFiles);
+			UpdateLastVerifiedTimestamp(synchronizeLicenseFiles);
 		}
 
 		/// <summary>
 		/// Updates the version of this license.
 		/// </summary>
 		/// <param name="version">The version of this product installed in the farm.</param>
-		/// <param name="synchronizeLisenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
+		/// <param name="synchronizeLicenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		public bool UpdateProductVersion(Version version, bool synchronizeLisenses)
+		public bool UpdateProductVersion(Version version, bool synchronizeLicenses)
 		{
 			DataAccess.LicenseData licenseData = new DataAccess.LicenseData();
 			Dictionary<string, object> updatedValues = new Dictionary<string, object>();
 			// Deliberately not updating Remarks so that we are not overwriting any other potential important information.
 			updatedValues.Add(Common.Constants.ListColumnProductVersion, version);
-			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLisenses))
+			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenses))
 			{
 				this._productVersion = version;
 				return true;
@@ -600,29 +600,29 @@ namespace SyviTra
 		/// Updates the install status of this license.
 		/// </summary>
 		/// <param name="isUninstalled">True if the product has been uninstalled, false otherwise.</param>
-		/// <param name="synchronizeLisenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
+		/// <param name="synchronizeLicenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		public bool UpdateInstallStatus(bool isUninstalled, bool synchronizeLisenses)
+		public bool UpdateInstallStatus(bool isUninstalled, bool synchronizeLicenses)
 		{
 			DataAccess.LicenseData licenseData = new DataAccess.LicenseData();
 			Dictionary<string, object> updatedValues = new Dictionary<string, object>();
 			// Deliberately not updating Remarks so that we are not overwriting any other potential important information.
 			updatedValues.Add(Common.Constants.ListColumnIsProductUninstalled, isUninstalled);
-			return licenseData.UpdateLicense(this._id, updatedValues, synchronizeLisenses);
+			return licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenses);
 		}
 
 		/// <summary>
 		/// Updates the edition of this license to trial.
 		/// </summary>
-		/// <param name="synchronizeLisenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
+		/// <param name="synchronizeLicenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		public bool UpdateTrialVersion(bool synchronizeLisenses)
+		public bool UpdateTrialVersion(bool synchronizeLicenses)
 		{
 			DataAccess.LicenseData licenseData = new DataAccess.LicenseData();
 			Dictionary<string, object> updatedValues = new Dictionary<string, object>();
 			// Deliberately not updating Remarks so that we are not overwriting any other potential important information.
 			updatedValues.Add(Common.Constants.ListColumnEdition, (int)Common.LicenseEdition.Trial);
-			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLisenses))
+			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenses))
 			{
 				this._edition = Common.LicenseEdition.Trial;
 				return true;
@@ -635,9 +635,9 @@ namespace SyviTra
 		/// </summary>
 		/// <param name="productVersion">The version of installed in the farm.</param>
 		/// <param name="TrialPeriod">The trial period.</param>
-		/// <param name="synchronizeLisenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
+		/// <param name="synchronizeLicenses">True if the license files should be also resync'ed with the database. False will time and effort.</param>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		public bool OverwriteTrialInformation(Version productVersion, Period TrialPeriod, bool synchronizeLisenses)
+		public bool OverwriteTrialInformation(Version productVersion, Period TrialPeriod, bool synchronizeLicenses)
 		{
 			if (TrialPeriod.ToTimeSpan() > Common.Constants.MaximumTrialTimeSpan)
 			// If it throws, then something is wrong anyways.
@@ -654,7 +654,7 @@ namespace SyviTra
 			updatedValues.Add(Common.Constants.ListColumnPLKUploadedDate, DateTime.Now);
 			updatedValues.Add(Common.Constants.ListColumnExpiration, TrialPeriod.AddToDate(DateTime.Now));
 			updatedValues.Add(Common.Constants.ListColumnPlk, String.Empty);
-			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLisenses))
+			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenses))
 			{
 				this._status = Common.LicenseStatus.NotActivated;
 				this._edition = Common.LicenseEdition.Trial;
@@ -711,10 +711,10 @@ namespace SyviTra
 		/// <summary>
 		/// Updates this license in the SharePoint 2010 Lists.
 		/// </summary>
-		/// <param name="syncrhonizeLicenseFiles">True if the license files should be also resync'ed with the database. False will time and effort.</param>
+		/// <param name="synchronizeLicenseFiles">True if the license files should be also resync'ed with the database. False will time and effort.</param>
 		/// <returns>True if the operation is successful, false otherwise.</returns>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		internal bool Update(bool syncrhonizeLicenseFiles)
+		internal bool Update(bool synchronizeLicenseFiles)
 		{
 			DataAccess.LicenseData licenseData = new DataAccess.LicenseData();
 			Dictionary<string, object> updatedValues = new Dictionary<string, object>();
@@ -729,7 +729,7 @@ namespace SyviTra
 			updatedValues.Add(Common.Constants.ListColumnUan, this._uan);
 			updatedValues.Add(Common.Constants.ListColumnUsedKeys, this._usedKeys);
 			updatedValues.Add(Common.Constants.ListColumnPLKUploadedDate, this._keyUploadedDate);
-			return licenseData.UpdateLicense(this._id, updatedValues, syncrhonizeLicenseFiles);
+			return licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenseFiles);
 		}
 
 		internal ReturnMessage CanUpdateWith(License newLicense)
@@ -887,7 +887,7 @@ namespace SyviTra
 		/// </summary>
 		/// <returns>True on success, false otherwise.</returns>
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-		private bool UpdateLastVerifiedTimestamp(bool syncrhonizeLicenseFiles)
+		private bool UpdateLastVerifiedTimestamp(bool synchronizeLicenseFiles)
 		{
 			DataAccess.LicenseData licenseData = new DataAccess.LicenseData();
 			DateTime timestamp = DateTime.Now;
@@ -895,9 +895,9 @@ namespace SyviTra
 			updatedValues.Add(Common.Constants.ListColumnStatus, (int)this._status);
 			updatedValues.Add(Common.Constants.ListColumnRemarks, this._remarks);
 			updatedValues.Add(Common.Constants.ListColumnLastVerifiedTimestamp, timestamp);
-			if (licenseData.UpdateLicense(this._id, updatedValues, syncrhonizeLicenseFiles))
+			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenseFiles))
 			{
-				this._lastVerifedTimestamp = timestamp;
+				this._lastVerifiedTimestamp = timestamp;
 				return true;
 			}
 			return false;

@@ -19,7 +19,7 @@ namespace SyviTra.DataAccess
             {
                 string productName = Cryptography.Decrypt(licenseItem[Constants.ListColumnProductName].ToString());
                 string path = GetFilePath(productName);
-                string contentBeforeEncryption = ConvertLicenseToString(licenseItem, Constants.LicenseFileContentDelimiter, Constants.LicenseFileContentDelemiterEscape);
+                string contentBeforeEncryption = ConvertLicenseToString(licenseItem, Constants.LicenseFileContentDelimiter, Constants.LicenseFileContentDelimiterEscape);
                 string encryptedContent = Cryptography.Encrypt(contentBeforeEncryption);
 
                 File.WriteAllText(path, encryptedContent);
@@ -37,7 +37,7 @@ namespace SyviTra.DataAccess
                 string encryptedContent = File.ReadAllText(path);
                 string decryptedContent = Cryptography.Decrypt(encryptedContent);
                 License license;
-                if (!TryParseStringToLicense(decryptedContent, Constants.LicenseFileContentDelimiter, Constants.LicenseFileContentDelemiterEscape, out license))
+                if (!TryParseStringToLicense(decryptedContent, Constants.LicenseFileContentDelimiter, Constants.LicenseFileContentDelimiterEscape, out license))
                 {
                     license = null;
                 }
