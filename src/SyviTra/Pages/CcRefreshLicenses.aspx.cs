@@ -25,44 +25,38 @@ namespace SyviTra.Pages
         [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode = true)]
         protected void Page_Load(object sender, EventArgs e)
         {
-            SPSecurity.CodeToRunElevated eT = null;
             try
             {
-                if (eT == null)
+                SPSecurity.RunWithElevatedPrivileges(delegate
                 {
-                    eT = new SPSecurity.CodeToRunElevated(delegate
-                                              {
-                                                  SPWebService OnlyService = SPWebService.ContentService as SPWebService;
-                                                  bool Flag = false;
-                                                  if (OnlyService != null)
-                                                  {
-                                                      foreach (SPJobDefinition Job in OnlyService.JobDefinitions)
-                                                      {
-                                                          if (Job.Name == Constants.OneTimeJobdefinitionName || Job.Title == Constants.OneTimeJobdefinitionName)
-                                                          {
-                                                              BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
-                                                              BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "TimerJob Already exists : " + Job.Name, typeof(LicenseCollection));
-                                                              BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
-                                                              btnRefresh.Enabled = false;
-                                                              lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Present", System.Globalization.CultureInfo.CurrentCulture);
-                                                          }
-                                                          if (Job.Title == Constants.TimerServiceName || Job.Name == Constants.TimerServiceName)
-                                                          {
-                                                              if (!Flag && Job.Schedule.ToString().Contains("daily between 00:00:00 and 00:05:59"))
-                                                              {
-                                                                  Flag = true;
-                                                              }
-                                                          }
-                                                      }
-                                                  }
-                                                  if (!Flag)
-                                                  {
-                                                      LicenseCollection.InitializeJob();
-                                                  }
-                                                  return;
-                                              });
-                }
-                SPSecurity.RunWithElevatedPrivileges(eT);
+                    SPWebService contentService = SPWebService.ContentService;
+                    bool isDailyJobScheduled = false;
+                    if (contentService != null)
+                    {
+                        foreach (SPJobDefinition jobDefinition in contentService.JobDefinitions)
+                        {
+                            if (jobDefinition.Name == Constants.OneTimeJobdefinitionName || jobDefinition.Title == Constants.OneTimeJobdefinitionName)
+                            {
+                                BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
+                                BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "TimerJob Already exists : " + jobDefinition.Name, typeof(LicenseCollection));
+                                BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
+                                btnRefresh.Enabled = false;
+                                lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Present", System.Globalization.CultureInfo.CurrentCulture);
+                            }
+                            if (jobDefinition.Title == Constants.TimerServiceName || jobDefinition.Name == Constants.TimerServiceName)
+                            {
+                                if (!isDailyJobScheduled && jobDefinition.Schedule.ToString().Contains("daily between 00:00:00 and 00:05:59"))
+                                {
+                                    isDailyJobScheduled = true;
+                                }
+                            }
+                        }
+                    }
+                    if (!isDailyJobScheduled)
+                    {
+                        LicenseCollection.InitializeJob();
+                    }
+                });
             }
             catch (Exception exc)
             {
@@ -81,42 +75,34 @@ namespace SyviTra.Pages
         [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode = true)]
         protected void btnRefresh_Click(object sender, EventArgs e)
         {
-            SPSecurity.CodeToRunElevated eT = null;
             BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
             try
             {
-                if (eT == null)
+                SPSecurity.RunWithElevatedPrivileges(delegate
                 {
-                    eT = new SPSecurity.CodeToRunElevated(delegate
+                    SPWebService contentService = SPWebService.ContentService;
+                    foreach (SPJobDefinition jobDefinition in contentService.JobDefinitions)
                     {
-                       
-                            SPWebService OnlyService = SPWebService.ContentService as SPWebService;
-                            foreach (SPJobDefinition Job in OnlyService.JobDefinitions)
-                            {
-                                if (Job.Name == Constants.OneTimeJobdefinitionName || Job.Title == Constants.OneTimeJobdefinitionName)
-                                {
-                                    BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
-                                    BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "TimerJob Already exists : " + Job.Name, typeof(LicenseCollection));
-                                    BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
-                                    btnRefresh.Enabled = false;
-                                    lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Present", System.Globalization.CultureInfo.CurrentCulture);
-                                    return;
-                                }
-                            }
-                            SyviTra.DataAccess.UpdateLicenseFilesJob job = new SyviTra.DataAccess.UpdateLicenseFilesJob(Constants.OneTimeJobdefinitionName, OnlyService, null, SPJobLockType.None);
-                            BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "OneTime License Job SPWebService : " + OnlyService.TypeName, typeof(LicenseCollection));
-                            //One Time Service
-                            SPOneTimeSchedule Shedule = new SPOneTimeSchedule(DateTime.Now);
-                            job.Schedule = Shedule;
-                            job.Update();
-                            BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "OneTimeSchedule TimerJob Updated", typeof(LicenseCollection));
+                        if (jobDefinition.Name == Constants.OneTimeJobdefinitionName || jobDefinition.Title == Constants.OneTimeJobdefinitionName)
+                        {
+                            BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
+                            BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "TimerJob Already exists : " + jobDefinition.Name, typeof(LicenseCollection));
+                            BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
                             btnRefresh.Enabled = false;
-                            lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Created", System.Globalization.CultureInfo.CurrentCulture);
-
-
-                    });
-                }
-                SPSecurity.RunWithElevatedPrivileges(eT);
+                            lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Present", System.Globalization.CultureInfo.CurrentCulture);
+                            return;
+                        }
+                    }
+                    SyviTra.DataAccess.UpdateLicenseFilesJob job = new SyviTra.DataAccess.UpdateLicenseFilesJob(Constants.OneTimeJobdefinitionName, contentService, null, SPJobLockType.None);
+                    BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "OneTime License Job SPWebService : " + contentService.TypeName, typeof(LicenseCollection));
+                    //One Time Service
+                    SPOneTimeSchedule schedule = new SPOneTimeSchedule(DateTime.Now);
+                    job.Schedule = schedule;
+                    job.Update();
+                    BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "OneTimeSchedule TimerJob Updated", typeof(LicenseCollection));
+                    btnRefresh.Enabled = false;
+                    lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "rl_timerjob_Created", System.Globalization.CultureInfo.CurrentCulture);
+                });
             }
             catch (Exception exc)
             {
