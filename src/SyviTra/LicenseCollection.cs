@@ -1024,8 +1024,7 @@ namespace SyviTra
                 }
             };
 
-            string[,] temp = ListColumnNamesGroups;
-            return temp;
+            return ListColumnNamesGroups;
         }
 
         /// <summary>

@@ -52,7 +52,6 @@ namespace SyviTra
         public LicenseView()
             : this(LicenseViewType.All)
         {
-            _view = LicenseViewType.All;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace SyviTra.Common
         internal static string QSKeyViewId { get { return "view"; } }
         #endregion
 
-        #region ListViewCoumnValues
+        #region ListViewColumnValues
         /// <summary>
         /// list column "ProductName"
         /// </summary>

@@ -100,7 +100,7 @@ namespace SyviTra.Common
             Byte[] decodedBytes = new Byte[encodedBytes.Length];
 
             for (int i = 0; i < encodedBytes.Length; i++)
-                decodedBytes[i] = (Byte)((encodedBytes[i] & (Byte)127));
+                decodedBytes[i] = (Byte)(encodedBytes[i] & 127);
 
             return decodedBytes;
         }

@@ -186,7 +186,7 @@ namespace SyviTra.DataAccess
                                 }
                                 else
                                 {
-                                    val = (String)(listItemElements[searchField] == null ? "" : listItemElements[searchField].ToString());
+                                    val = listItemElements[searchField] == null ? "" : listItemElements[searchField].ToString();
                                 }
                                 newItem[searchField] = Cryptography.Encrypt(val);
                             }
@@ -253,7 +253,6 @@ namespace SyviTra.DataAccess
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
         internal bool UpdateLicense(int listItemId, Dictionary<String, Object> listItemElements, Boolean synchronizeLicenseFiles)
         {
-            int itemId = listItemId;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
                 using (SPSite site = new SPSite(_siteUrl))
@@ -262,7 +261,7 @@ namespace SyviTra.DataAccess
                     {
                         web.AllowUnsafeUpdates = true;
                         SPList list = web.Lists[Constants.LicenseListName];
-                        SPListItem listItem = list.Items.GetItemById(itemId);
+                        SPListItem listItem = list.Items.GetItemById(listItemId);
                         if (listItem != null)
                         {
                             foreach (String searchField in listItemElements.Keys)
@@ -391,33 +390,26 @@ namespace SyviTra.DataAccess
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
         internal static SPListItemCollection GetCamlQueryResult(SPWeb web, String listName, String camlQuery,bool isRunWithElevatedPrivileges)
         {
-            SPSecurity.CodeToRunElevated codeToRunElevated = null;
+            SPListItemCollection licenseItems = null;
+            SPQuery spQuery=null;
+            if (isRunWithElevatedPrivileges)
             {
-                SPListItemCollection licenseItems = null;
-                SPQuery spQuery=null;
-                if (isRunWithElevatedPrivileges)
-                {
-                    if (codeToRunElevated == null)
-                    {
-                        codeToRunElevated = delegate
-                        {
-                            web.AllowUnsafeUpdates = true;
-                            spQuery = new SPQuery();
-                            spQuery.Query = camlQuery;
-                            licenseItems = web.Lists[listName].GetItems(spQuery);
-                        };
-                    }
-                    SPSecurity.RunWithElevatedPrivileges(codeToRunElevated);
-                }
-                else
+                SPSecurity.RunWithElevatedPrivileges(delegate
                 {
                     web.AllowUnsafeUpdates = true;
                     spQuery = new SPQuery();
                     spQuery.Query = camlQuery;
                     licenseItems = web.Lists[listName].GetItems(spQuery);
-                }
-                return licenseItems;
+                });
             }
+            else
+            {
+                web.AllowUnsafeUpdates = true;
+                spQuery = new SPQuery();
+                spQuery.Query = camlQuery;
+                licenseItems = web.Lists[listName].GetItems(spQuery);
+            }
+            return licenseItems;
         }
 
         /// <summary>
