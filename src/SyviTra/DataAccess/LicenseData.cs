@@ -391,23 +391,20 @@ namespace SyviTra.DataAccess
         internal static SPListItemCollection GetCamlQueryResult(SPWeb web, String listName, String camlQuery,bool isRunWithElevatedPrivileges)
         {
             SPListItemCollection licenseItems = null;
-            SPQuery spQuery=null;
+            SPSecurity.CodeToRunElevated codeToRun = delegate
+            {
+                web.AllowUnsafeUpdates = true;
+                SPQuery spQuery = new SPQuery();
+                spQuery.Query = camlQuery;
+                licenseItems = web.Lists[listName].GetItems(spQuery);
+            };
             if (isRunWithElevatedPrivileges)
             {
-                SPSecurity.RunWithElevatedPrivileges(delegate
-                {
-                    web.AllowUnsafeUpdates = true;
-                    spQuery = new SPQuery();
-                    spQuery.Query = camlQuery;
-                    licenseItems = web.Lists[listName].GetItems(spQuery);
-                });
+                SPSecurity.RunWithElevatedPrivileges(codeToRun);
             }
             else
             {
-                web.AllowUnsafeUpdates = true;
-                spQuery = new SPQuery();
-                spQuery.Query = camlQuery;
-                licenseItems = web.Lists[listName].GetItems(spQuery);
+                codeToRun();
             }
             return licenseItems;
         }
