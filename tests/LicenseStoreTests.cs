@@ -87,6 +87,7 @@ namespace SyviTra.Tests
             Assert.Equal("FullActivated,TrialInstalled", names(LicenseViewType.Installed));
             Assert.Equal("TrialExpired", names(LicenseViewType.NotInstalled));
             Assert.Equal(3, new LicenseView().Licenses.Count);
+            Assert.Equal("TrialExpired", new LicenseView(LicenseViewType.FullEdition) { View = LicenseViewType.Expired }.Licenses.Single().ProductName);
         }
 
         [Fact]
@@ -100,6 +101,21 @@ namespace SyviTra.Tests
 
             license.UpdateInstallStatus(true, false);
             Assert.False(LicenseCollection.IsLicenseManagerInUse(Token));
+        }
+
+        [Fact]
+        public void RemoveAndClearWorkOnTheLoadedCollection()
+        {
+            AddTrial("OrgChart");
+            LicenseCollection licenses = new LicenseCollection();
+            Assert.Single(licenses);
+            Assert.False(licenses.Remove(new License()));
+            Assert.True(licenses.Remove(licenses[0]));
+            Assert.Empty(licenses);
+
+            LicenseCollection cleared = new LicenseCollection();
+            cleared.Clear();
+            Assert.Empty(cleared);
         }
 
         [Fact]
@@ -125,6 +141,7 @@ namespace SyviTra.Tests
 
             Assert.True(license.UpdateProductVersion(new Version(2, 1), false));
             Assert.True(license.UpdateInstallStatus(true, false));
+            Assert.True(license.IsProductUninstalled);
             Assert.True(license.UpdateTrialVersion(false));
             Assert.True(license.UpdateTrialPeriod(new Period(2, PeriodUnit.Months), false));
             Assert.Throws<InvalidDataException>(() => license.UpdateTrialPeriod(new Period(3, PeriodUnit.Months), false));

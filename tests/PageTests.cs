@@ -109,6 +109,7 @@ namespace SyviTra.Tests
             string html = Get("ccProductActivation.aspx?lid=" + trial.Id);
             Assert.Contains(Text("msg_CannotActivateKeyEmpty"), html);
             Assert.Matches("name=\"btnActivate\"[^>]*disabled", html);
+            Assert.Contains(Text("msg_LidNotFound"), Get("ccProductActivation.aspx"));
 
             License keyed = AddTrial("PageKeyed");
             keyed.Edition = LicenseEdition.Full;

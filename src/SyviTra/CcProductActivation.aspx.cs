@@ -252,7 +252,7 @@ namespace SyviTra.Pages
             }
             else
             {
-                this.lblErrorMessage.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "",
+                this.lblErrorMessage.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "msg_LidNotFound",
                     System.Globalization.CultureInfo.CurrentCulture);
                 this.lblErrorMessage.Visible = true;
                 this.elProductName.Text = "";

@@ -391,6 +391,13 @@ namespace SyviTra
 
             if (keyFileDecoder.KeyFileType == LicenseKeyType.Hybrid)
             {
+                if (license == null)
+                {
+                    result.Result = LicenseOperation.Fail;
+                    result.Message = (string)HttpContext.GetGlobalResourceObject("SyviTra", "msg_LidNotFound", CultureInfo.CurrentCulture);
+                    return result;
+                }
+
                 return license.Activate(plkFileContent);
             }
 
@@ -515,6 +522,13 @@ namespace SyviTra
 
             if (keyFileDecoder.KeyFileType == LicenseKeyType.Hybrid)
             {
+                if (license == null)
+                {
+                    result.Result = LicenseOperation.Fail;
+                    result.Message = (string)HttpContext.GetGlobalResourceObject("SyviTra", "msg_LidNotFound", CultureInfo.CurrentCulture);
+                    return result;
+                }
+
                 return license.Activate(plkFileContent);
             }
 
@@ -1262,6 +1276,7 @@ namespace SyviTra
         /// </summary>
         public void Clear()
         {
+            this.LoadData();
             this._items.Clear();
         }
 
@@ -1342,9 +1357,7 @@ namespace SyviTra
             }
 
             this.Refresh();
-            this._items.Remove(item);
-
-            return true;
+            return this._items.Remove(item);
         }
         #endregion
 

@@ -41,6 +41,7 @@ namespace SyviTra
             set
             {
                 _view = value;
+                _licenses = new LicenseView(value)._licenses;
             }
         }
         #endregion

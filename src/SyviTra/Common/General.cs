@@ -37,6 +37,10 @@ namespace SyviTra.Common
 
                     return null;
                 }
+                finally
+                {
+                    key.Close();
+                }
             }
             return null;
         }

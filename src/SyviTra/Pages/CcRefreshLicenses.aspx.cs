@@ -63,6 +63,7 @@ namespace SyviTra.Pages
                 BraleTo.SharePoint.Diagnostics.TraceProvider.RegisterTraceProvider();
                 BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable, "Exception Occured in Refresh Page : "+exc.ToString(), typeof(LicenseCollection));
                 BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
+                lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "msg_UnknownErrorWithDescr", System.Globalization.CultureInfo.CurrentCulture);
             }
         }
 
@@ -107,6 +108,7 @@ namespace SyviTra.Pages
             catch (Exception exc)
             {
                 BraleTo.SharePoint.Diagnostics.TraceProvider.WriteTrace(Microsoft.SharePoint.Administration.TraceSeverity.Monitorable,exc.ToString(), typeof(LicenseCollection));
+                lblStatus.Text = (string)HttpContext.GetGlobalResourceObject("SyviTra", "msg_UnknownErrorWithDescr", System.Globalization.CultureInfo.CurrentCulture);
             }
             finally
           {

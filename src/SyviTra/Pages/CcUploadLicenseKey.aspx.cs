@@ -115,14 +115,14 @@ namespace SyviTra.Pages
                                 BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
                                 return;
                             }
-                            Response.Redirect("ccProductLicenseManager.aspx");
+                            Response.Redirect("ccProductLicenseManager.aspx", false);
                         }
                         else
                         {   // if there's no license id, the customer selected the hybrid key from <New> level.
                             ReturnMessage rMessage = LicenseCollection.AddOrUpdate(fileContent);
                             if (rMessage.Result != LicenseOperation.Fail)
                             {
-                                Response.Redirect("ccProductLicenseManager.aspx");
+                                Response.Redirect("ccProductLicenseManager.aspx", false);
                             }
                             else
                             {
@@ -150,7 +150,7 @@ namespace SyviTra.Pages
                             ReturnMessage rMessage = LicenseCollection.AddOrUpdate(fileContent, this.SelectedLicenseId, true);
                             if (rMessage.Result != LicenseOperation.Fail)
                             {
-                                Response.Redirect("ccProductActivation.aspx?" + Constants.QSKeyLicenseId + "=" + rMessage.AffectedId);
+                                Response.Redirect("ccProductActivation.aspx?" + Constants.QSKeyLicenseId + "=" + rMessage.AffectedId, false);
                             }
                             else
                             {
@@ -185,7 +185,7 @@ namespace SyviTra.Pages
                                 BraleTo.SharePoint.Diagnostics.TraceProvider.UnregisterTraceProvider();
                                 return;
                             }
-                            Response.Redirect("ccProductLicenseManager.aspx");
+                            Response.Redirect("ccProductLicenseManager.aspx", false);
                         }
                         else
                         {

@@ -608,7 +608,12 @@ namespace SyviTra
 			Dictionary<string, object> updatedValues = new Dictionary<string, object>();
 			// Deliberately not updating Remarks so that we are not overwriting any other potential important information.
 			updatedValues.Add(Common.Constants.ListColumnIsProductUninstalled, isUninstalled);
-			return licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenses);
+			if (licenseData.UpdateLicense(this._id, updatedValues, synchronizeLicenses))
+			{
+				this._isProductUninstalled = isUninstalled;
+				return true;
+			}
+			return false;
 		}
 
 		/// <summary>
